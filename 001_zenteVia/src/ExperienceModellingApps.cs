@@ -1,0 +1,10 @@
+namespace zenteVia
+{
+    /// <summary>
+    /// One service entry from JSON; url stays null if the key is missing.
+    /// </summary>
+    public class ExperienceModellingApps
+    {
+        public string url { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace zenteVia
+{
+    public class X3DCreatorHome
+    {
+        public string url { get; set; }
+    }
+}

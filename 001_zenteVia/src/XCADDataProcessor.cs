@@ -1,0 +1,7 @@
+namespace zenteVia
+{
+    public class XCADDataProcessor
+    {
+        public string url { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace zenteVia
+{
+    public class XDraftSight
+    {
+        public string url { get; set; }
+    }
+}
