@@ -8,7 +8,6 @@ using zenteVia.Client;
 using Newtonsoft.Json;
 using zenteVia.Utils;
 using System.Runtime.InteropServices;
-using Injection;
 using Microsoft.Win32;
 using System.Reflection;
 using System.IO;
@@ -369,6 +368,41 @@ namespace zenteVia
 
 
         /// <summary>
+        /// The single https address in the launcher's local data file, or "" when the file is
+        /// missing or holds no single address. A file without '{' throws.
+        /// </summary>
+        private static string readPlatFormURLLocal()
+        {
+            string platformURL = "";
+            string dataShared = "";
+            // The path literal contains doubled backslashes inside a regular string, so the
+            // runtime path contains double separators.
+            string tempLauncherPath = "C:\\\\ProgramData\\\\TellenixSystemes\\\\3DEXPERIENCELauncher\\\\data.shared";
+
+            if (File.Exists(tempLauncherPath))
+            {
+                dataShared = File.ReadAllText(tempLauncherPath);
+                DevLog.WriteLine("data.shared : textData : " + dataShared);
+                if (!string.IsNullOrEmpty(dataShared))
+                {
+                    // This takes the text between the first '{' and the next brace. If the
+                    // file has no '{', index 1 does not exist and the exception reaches the
+                    // caller; getPlatFormURL then also skips the server lookup.
+                    string data_With_2Fs = (dataShared.Split(new char[] { '{', '}' })[1]);
+                    Regex r1 = new Regex(@"https://([\w+?\.\w+])+([a-zA-Z0-9\~\!\@\#\$\%\^\&amp;\*\(\)_\-\=\+\\\/\?\.\:\;\'\,]*)?", RegexOptions.IgnoreCase);
+                    MatchCollection m1 = r1.Matches(data_With_2Fs);
+                    // Exactly one https match is accepted. Zero or several matches leave the
+                    // URL empty, and the server lookup is used instead.
+                    if (m1.Count == 1)
+                    {
+                        platformURL = m1[0].Value;
+                    }
+                }
+            }
+            return platformURL;
+        }
+
+        /// <summary>
         /// The local data file is tried first, then the server. Any exception ends the method and
         /// returns whatever URL was found up to that point.
         /// </summary>
@@ -380,31 +414,7 @@ namespace zenteVia
             {
                 DevLog.WriteLine(" \n\n  ***** LoginManager API Call getPlatFormURL *****");
 
-                string dataShared = "";
-                // The path literal contains doubled backslashes inside a regular string, so the
-                // runtime path contains double separators.
-                string tempLauncherPath = "C:\\\\ProgramData\\\\TellenixSystemes\\\\3DEXPERIENCELauncher\\\\data.shared";
-
-                if (File.Exists(tempLauncherPath))
-                {
-                    dataShared = File.ReadAllText(tempLauncherPath);
-                    DevLog.WriteLine("data.shared : textData : " + dataShared);
-                    if (!string.IsNullOrEmpty(dataShared))
-                    {
-                        // This takes the text between the first '{' and the next brace. If the
-                        // file has no '{', index 1 does not exist and the exception jumps to the
-                        // catch, which also skips the server lookup below.
-                        string data_With_2Fs = (dataShared.Split(new char[] { '{', '}' })[1]);
-                        Regex r1 = new Regex(@"https://([\w+?\.\w+])+([a-zA-Z0-9\~\!\@\#\$\%\^\&amp;\*\(\)_\-\=\+\\\/\?\.\:\;\'\,]*)?", RegexOptions.IgnoreCase);
-                        MatchCollection m1 = r1.Matches(data_With_2Fs);
-                        // Exactly one https match is accepted. Zero or several matches leave the
-                        // URL empty, and the server lookup is used instead.
-                        if (m1.Count == 1)
-                        {
-                            platformURL = m1[0].Value;
-                        }
-                    }
-                }
+                platformURL = readPlatFormURLLocal();
                 // The server is asked only when the local file gave no single URL.
                 if (string.IsNullOrEmpty(platformURL))
                 {
@@ -446,9 +456,23 @@ namespace zenteVia
             DevLog.WriteLine("getPlatFormURLfromServer ret: " + platformURL);
             return platformURL;
         }
+        /// <summary>
+        /// Only the local launcher file is read. It returns an empty string when the file gives no
+        /// single URL or cannot be read.
+        /// </summary>
         public string getPlatFormURLLocal()
         {
-            throw new NotImplementedException();
+            string platformURL = "";
+            DevLog.WriteLine(" \n\n ***** LoginManager API Call getPlatFormURLLocal *****");
+            try
+            {
+                platformURL = readPlatFormURLLocal();
+            }
+            catch (Exception e)
+            {
+                DevLog.WriteExceptionInfo(e);
+            }
+            return platformURL;
         }
 
         /// <summary>

@@ -127,7 +127,7 @@ namespace zenteVia
         public LastSynchroFromRepositories lastSynchroFromRepositories { get; set; }
     }
 
-    class Cookie
+    class LegalCookie
     {
         public bool accepted { get; set; }
         public string message { get; set; }
@@ -142,7 +142,7 @@ namespace zenteVia
         public string id { get; set; }
         public string displayName { get; set; }
         public bool manager { get; set; }
-        public Cookie cookie { get; set; }
+        public LegalCookie cookie { get; set; }
         public string legalInfo { get; set; }
         public string tos { get; set; }
         public string dp { get; set; }

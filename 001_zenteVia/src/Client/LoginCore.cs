@@ -128,7 +128,7 @@ namespace zenteVia.Client
         /// arrays and primitives), or null when the token does not have three parts or its JSON
         /// fails to parse.
         /// </summary>
-        object getDecodedJWTPayload(string token)
+        internal static object getDecodedJWTPayload(string token)
         {
             object obj = null;
             string[] sArray = token.Split('.');

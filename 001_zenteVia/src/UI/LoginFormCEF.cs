@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using SolidWorks.Interop.swcefcomwrapper;
 using zenteVia.Lang;
+using zenteVia.Properties;
 using System.Reflection;
 using System.Web.Script.Serialization;
 using System.Drawing;
