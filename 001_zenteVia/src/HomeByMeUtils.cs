@@ -75,6 +75,11 @@ namespace zenteVia
                 DevLog.WriteExceptionInfo(e);
             }
 
+            if (!string.IsNullOrEmpty(token))
+            {
+                hbmAccessToken = token;
+                DevLog.WriteLine("HBM access token received", true);
+            }
             byte[] page = Encoding.UTF8.GetBytes(string.IsNullOrEmpty(token)
                 ? "<html><body>Sign-in did not complete.</body></html>"
                 : "<html><body>You are signed in. You can close this window.</body></html>");
@@ -82,12 +87,7 @@ namespace zenteVia
             context.Response.OutputStream.Write(page, 0, page.Length);
             context.Response.Close();
 
-            if (!string.IsNullOrEmpty(token))
-            {
-                hbmAccessToken = token;
-                DevLog.WriteLine("HBM access token received", true);
-            }
-            else if (listener.IsListening)
+            if (string.IsNullOrEmpty(token) && listener.IsListening)
             {
                 listener.BeginGetContext(next => onBrowserReturn(next, listener, serverHBM, clientId, returnAddress), null);
             }

@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using Microsoft.Win32;
+using Stubs.Passport;
+using Xunit;
+
+namespace LoginManagerTests
+{
+    /// <summary>
+    /// Runs the stand-in passport on a free loopback port and points the login manager's settings
+    /// at it, as README tells a person to do.
+    /// </summary>
+    public sealed class PassportFixture : IDisposable
+    {
+        public const string AppKey = @"Software\Tellenix Systemes\SolidWorksPDM\Servers\3DEXPERIENCE";
+        public const string SharedKey = @"Software\Tellenix Systemes\SolidWorks Shared\Servers\3DEXPERIENCE";
+        public const string StatusKey = @"Software\SolidWorks\SOLIDWORKS 2026\General\Last Run SolidWorks";
+        public const string Tenant = "R1132100006091";
+        public const string OtherTenant = "R1132100503382";
+
+        readonly PassportServer server;
+        public readonly zenteVia.LoginManager Manager;
+
+        public PassportFixture()
+        {
+            TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
+            portFinder.Start();
+            int port = ((IPEndPoint)portFinder.LocalEndpoint).Port;
+            portFinder.Stop();
+            server = new PassportServer(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "passport-data.json"));
+            server.Start();
+            SetSetting("PassportURL", BaseUrl);
+            SetSetting("Tenant", Tenant);
+            SetSetting("RegistryURL", BaseUrl + "/registry");
+            SetSetting("Cluster", "");
+            SetSetting("SubCluster", "");
+            Manager = new zenteVia.LoginManager();
+            Assert.True(Manager.init());
+        }
+
+        public string BaseUrl { get { return server.BaseUrl; } }
+
+        public static void SetSetting(string name, string value)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AppKey))
+                key.SetValue(name, value);
+        }
+
+        public static string ReadValue(string subKey, string name)
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey))
+                return key == null ? null : key.GetValue(name) as string;
+        }
+
+        /// <summary>
+        /// Signs the user in at the passport as a browser would and returns the ticket cookie.
+        /// </summary>
+        public string PassportSignIn(string user, string password)
+        {
+            using (var client = new HttpClient(new HttpClientHandler { UseCookies = false }))
+            {
+                var form = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("username", user),
+                    new System.Collections.Generic.KeyValuePair<string, string>("password", password) });
+                HttpResponseMessage reply = client.PostAsync(BaseUrl + "/cas/login", form).Result;
+                string cookie = reply.Headers.GetValues("Set-Cookie").First();
+                return Regex.Match(cookie, "CASTGC=([^;]+)").Groups[1].Value;
+            }
+        }
+
+        /// <summary>
+        /// Ends any session of the login manager, signs the user in and stores the ticket where
+        /// getCASCookie reads it.
+        /// </summary>
+        public string SignIn(string user = "alice", string password = "alice-pass")
+        {
+            Manager.setSWOfflineMode(false);
+            Manager.logOutUser();
+            string ticket = PassportSignIn(user, password);
+            SetSetting("CAS", ticket);
+            return ticket;
+        }
+
+        /// <summary>
+        /// Ends the passport session of the ticket, as a sign-out elsewhere would.
+        /// </summary>
+        public void EndPassportSession(string ticket)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(BaseUrl + "/cas/logout");
+            request.Headers[HttpRequestHeader.Cookie] = "CASTGC=" + ticket;
+            request.GetResponse().Close();
+        }
+
+        public static long LogLength()
+        {
+            FileInfo log = new FileInfo(LogPath);
+            return log.Exists ? log.Length : 0;
+        }
+
+        public static string LogSince(long position)
+        {
+            using (var stream = new FileStream(LogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(position, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
+        }
+
+        static string LogPath
+        {
+            get { return Path.Combine(Path.GetTempPath(), "LoginManagerLogs", "zenteVia.log"); }
+        }
+
+        public void Dispose()
+        {
+            Manager.logOutUser();
+            server.Stop();
+        }
+    }
+
+    [CollectionDefinition("passport")]
+    public class PassportCollection : ICollectionFixture<PassportFixture>
+    {
+    }
+}
