@@ -23,11 +23,14 @@ namespace LoginManagerTests
         public const string Tenant = "R1132100006091";
         public const string OtherTenant = "R1132100503382";
 
+        static readonly string[] Settings = { "PassportURL", "Tenant", "RegistryURL", "Cluster", "SubCluster", "CAS", "UESAddInStatus" };
         readonly PassportServer server;
+        readonly string[] savedSettings;
         public readonly zenteVia.LoginManager Manager;
 
         public PassportFixture()
         {
+            savedSettings = Settings.Select(name => ReadValue(AppKey, name)).ToArray();
             TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
             portFinder.Start();
             int port = ((IPEndPoint)portFinder.LocalEndpoint).Port;
@@ -119,6 +122,16 @@ namespace LoginManagerTests
         {
             Manager.logOutUser();
             server.Stop();
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AppKey))
+            {
+                for (int i = 0; i < Settings.Length; i++)
+                {
+                    if (savedSettings[i] == null)
+                        key.DeleteValue(Settings[i], false);
+                    else
+                        key.SetValue(Settings[i], savedSettings[i]);
+                }
+            }
         }
     }
 
