@@ -335,7 +335,11 @@ namespace zenteVia
         /// </summary>
         public static string getTransientAuthenticationTokenForService(string serviceName)
         {
-            string serviceURL = getServiceURL(serviceName);
+            return getTransientToken(getServiceURL(serviceName));
+        }
+
+        static string getTransientToken(string serviceURL)
+        {
             if (string.IsNullOrEmpty(serviceURL))
                 return "";
             string cacheKey = m_DSServerInfo.CASCookie + "|" + serviceURL;
@@ -357,7 +361,8 @@ namespace zenteVia
         /// </summary>
         public static string getAssemblyStrucResponse(string prompt, string conversationID)
         {
-            string token = getTransientAuthenticationTokenForService(assistantServiceName);
+            string assistantURL = getServiceURL(assistantServiceName);
+            string token = getTransientToken(assistantURL);
             if (string.IsNullOrEmpty(token))
                 return "";
             using (WebClient client = new WebClient())
@@ -366,7 +371,7 @@ namespace zenteVia
                 client.Headers[HttpRequestHeader.Authorization] = "Bearer " + token;
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";
                 string request = JsonConvert.SerializeObject(new { prompt = prompt, conversationId = conversationID });
-                string reply = client.UploadString(getServiceURL(assistantServiceName) + "/api/chat", request);
+                string reply = client.UploadString(assistantURL + "/api/chat", request);
                 return (string)JObject.Parse(reply)["answer"] ?? "";
             }
         }
