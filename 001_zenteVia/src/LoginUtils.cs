@@ -26,7 +26,7 @@ namespace zenteVia
         /// Set by getCASCookie when the passport answers the stored ticket with its login page.
         /// </summary>
         public static bool RedirectToLogin = false;
-        public static SWProductInfo ProductInfo = new SWProductInfo(SWProductInfo.enProductCode.SW_DESKTOP);
+        public static SWProductInfo ProductInfo;
 
         const string sharedServerKey = @"Software\Tellenix Systemes\SolidWorks Shared\Servers\3DEXPERIENCE";
         const string profileQuery = "/api/authenticated/user/me";
