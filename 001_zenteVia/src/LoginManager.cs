@@ -349,20 +349,21 @@ namespace zenteVia
            return m_LoginClient.IsSWOfflineMode;
         }
         /// <summary>
-        /// The port is only logged and is not stored anywhere.
+        /// The port is logged and kept in the server info.
         /// </summary>
         public void setHubProxyPort(int port)
         {
             DevLog.WriteLine("\n\n setHubProxyPort:() " + port.ToString());
+            LoginUtils.m_DSServerInfo.HubProxyPort = port;
         }
 
         /// <summary>
-        /// This always returns 0, whatever was passed to setHubProxyPort.
+        /// The port last passed to setHubProxyPort, or -1 when none was set.
         /// </summary>
         public int getHubProxyPort()
         {
             DevLog.WriteLine("\n\n getHubProxyPort:() ");
-            return 0;
+            return LoginUtils.m_DSServerInfo.HubProxyPort;
         
         }
 

@@ -138,9 +138,7 @@ namespace Stubs.Passport
                 if (form.TryGetValue("service", out v) && v.Length > 0) service = v;
                 var user = CheckPassword(Get(form, "username"), Get(form, "password"));
                 if (user == null) { LoginPage(r, 401, service, "Invalid username or password."); return; }
-                string tgt = "TGC-" + Hex(16);
-                lock (gate) tgts[tgt] = user;
-                r.Out.AppendHeader("Set-Cookie", "CASTGC=" + tgt + "; Path=/");
+                string tgt = IssueTgt(r, user);
                 if (!string.IsNullOrEmpty(service)) Redirect(r, ServiceRedirect(user, service));
                 else SignedInPage(r, user, tgt);
                 return;
@@ -149,6 +147,15 @@ namespace Stubs.Passport
             if (signedIn == null) LoginPage(r, 200, service, null);
             else if (!string.IsNullOrEmpty(service)) Redirect(r, ServiceRedirect(signedIn, service));
             else SignedInPage(r, signedIn, tgc);
+        }
+
+        /// <summary>A new TGT for the user, set as the CASTGC cookie of the reply.</summary>
+        string IssueTgt(Req r, string user)
+        {
+            string tgt = "TGC-" + Hex(16);
+            lock (gate) tgts[tgt] = user;
+            r.Out.AppendHeader("Set-Cookie", "CASTGC=" + tgt + "; Path=/");
+            return tgt;
         }
 
         string ServiceRedirect(string user, string service)
@@ -246,9 +253,7 @@ namespace Stubs.Passport
         {
             var t = LiveTat(r.Q("token"));
             if (t == null) { LoginPage(r, 401, null, "Invalid or expired transient token."); return; }
-            string tgt = "TGC-" + Hex(16);
-            lock (gate) tgts[tgt] = t.User;
-            r.Out.AppendHeader("Set-Cookie", "CASTGC=" + tgt + "; Path=/");
+            IssueTgt(r, t.User);
             Redirect(r, t.Service ?? BaseUrl + "/");
         }
 
@@ -261,6 +266,7 @@ namespace Stubs.Passport
                 JObject body;
                 try { body = JObject.Parse(r.Body); } catch (JsonException) { body = new JObject(); }
                 var user = CheckPassword((string)body["First"], (string)body["Second"]);
+                if (user != null) IssueTgt(r, user);
                 Json(r, 200, user != null ? new JObject { ["status"] = "success", ["username"] = user }
                                           : new JObject { ["status"] = "error", ["message"] = "invalid credentials" });
             }

@@ -69,28 +69,30 @@ namespace LoginManagerTests
         }
 
         [Fact]
-        public void VerifyUser_SendsTheCredentialsToTheLoginServer_AndGivesNoSessionWithoutATicket()
+        public void VerifyUser_WithoutATicket_SignsInWithTheRightPassword_AndRefusesAWrongOne()
         {
             passport.SignIn();
             manager.logOutUser();
 
-            long start = PassportFixture.LogLength();
-            Assert.Equal("", manager.verifyUser("alice", "alice-pass"));
-            Assert.Contains("Login Successful!!", PassportFixture.LogSince(start));
+            Assert.Equal("", manager.verifyUser("bob", "wrong"));
+            Assert.Equal("", PassportFixture.ReadValue(PassportFixture.AppKey, "CAS"));
 
-            start = PassportFixture.LogLength();
-            Assert.Equal("", manager.verifyUser("alice", "wrong"));
-            Assert.Contains("Login Failed!!", PassportFixture.LogSince(start));
+            string session = manager.verifyUser("bob", "bob-pass");
+            Assert.Equal("bob", (string)JObject.Parse(session)["m_username"]);
+            Assert.StartsWith("TGC-", PassportFixture.ReadValue(PassportFixture.AppKey, "CAS"));
+            Assert.Equal(manager.getLoggedInUser(), session);
         }
 
         [Fact]
-        public void VerifyUser_WithAnExistingSession_SendsNothing()
+        public void VerifyUser_WithAnExistingSession_GivesThatSession_AndSendsNothing()
         {
             passport.SignIn();
+            string session = manager.getLoggedInUser();
             long start = PassportFixture.LogLength();
 
-            Assert.Equal("", manager.verifyUser("alice", "wrong"));
-            Assert.DoesNotContain("Login Failed!!", PassportFixture.LogSince(start));
+            Assert.Equal(session, manager.verifyUser("alice", "wrong"));
+            Assert.Equal("alice", (string)JObject.Parse(session)["m_username"]);
+            Assert.DoesNotContain("Sending login request", PassportFixture.LogSince(start));
         }
 
         [Fact]
@@ -222,7 +224,7 @@ namespace LoginManagerTests
             Assert.Equal(passport.BaseUrl + "/registry", manager.getRegistryURL());
             Assert.Equal(PassportFixture.Tenant, manager.getTenantId());
             manager.setHubProxyPort(4242);
-            Assert.Equal(0, manager.getHubProxyPort());
+            Assert.Equal(4242, manager.getHubProxyPort());
 
             PassportFixture.SetSetting("PassportURL", "");
             Assert.False(manager.init());

@@ -234,9 +234,11 @@ namespace zenteVia.Client
 
                 // check for existing login
                 userSessionData resp = this.getLoggedInUser();
-                // Credentials are sent only when no session exists. With an existing session the
-                // method returns an empty string rather than that session.
-                if (resp == null)
+                // Credentials are sent only when no session exists; an existing session is
+                // returned as it is.
+                if (resp != null)
+                    respJsonStr = JsonConvert.SerializeObject(resp);
+                else
                 {
                     string passportServer = getLoginServerUrl();
 

@@ -169,9 +169,10 @@ namespace zenteVia.Client
         /// <summary>
         /// Returns null when the request throws, the response cannot be read, or the status is
         /// anything but "success"; on success it returns an empty session object with no tokens
-        /// filled in.
+        /// filled in, and with persistSession keeps the reply's CASTGC ticket where the login
+        /// window leaves its ticket.
         /// </summary>
-        public userSessionData doUserLoginWebReq(string userName, string password, string loginUrl,string genMachineID)
+        public userSessionData doUserLoginWebReq(string userName, string password, string loginUrl,string genMachineID, bool persistSession = false)
         {
             string idpUrl = loginUrl;
             string dbgMsg = "";
@@ -194,6 +195,7 @@ namespace zenteVia.Client
                 {
                     req.Proxy.Credentials = new NetworkCredential(SWHttpService.GetProxyUsername(passportURL), SWHttpService.GetProxyPassword(passportURL));
                 }
+                req.CookieContainer = new CookieContainer();
                 req.ContentType = "application/json;charset=UTF-8";
                 req.Method = "POST";
                 req.KeepAlive = true;
@@ -298,7 +300,10 @@ namespace zenteVia.Client
             {
                 
                     loginData = new userSessionData();
-                
+                    if (persistSession)
+                        foreach (Cookie cookie in ((HttpWebResponse)ret).Cookies)
+                            if (cookie.Name.Contains("CASTGC"))
+                                LoginUtils.m_DSServerInfo.CASCookie = cookie.Value;
             }
             else if (retVal == "error")
             {
@@ -331,7 +336,7 @@ namespace zenteVia.Client
                 machineId = getMachineId(windowsUserName);
 
 
-                loggedInUser = doUserLoginWebReq(userName, password, loginUrl, machineId);
+                loggedInUser = doUserLoginWebReq(userName, password, loginUrl, machineId, persistSession);
 
                 if (loggedInUser != null)
                 {
@@ -701,7 +706,8 @@ namespace zenteVia.Client
                     {
                         req.Proxy.Credentials = new NetworkCredential(SWHttpService.GetProxyUsername(passportURL), SWHttpService.GetProxyPassword(passportURL));
                     }
-                    req.ContentType = "application/json;charset=UTF-8";
+                    req.CookieContainer = new CookieContainer();
+                req.ContentType = "application/json;charset=UTF-8";
                     req.Method = "POST";
                     req.KeepAlive = true;
                     req.Accept = "application/json, text/plain, text/javascript, */*; q=0.01";
