@@ -706,8 +706,7 @@ namespace zenteVia.Client
                     {
                         req.Proxy.Credentials = new NetworkCredential(SWHttpService.GetProxyUsername(passportURL), SWHttpService.GetProxyPassword(passportURL));
                     }
-                    req.CookieContainer = new CookieContainer();
-                req.ContentType = "application/json;charset=UTF-8";
+                    req.ContentType = "application/json;charset=UTF-8";
                     req.Method = "POST";
                     req.KeepAlive = true;
                     req.Accept = "application/json, text/plain, text/javascript, */*; q=0.01";
