@@ -23,14 +23,6 @@ namespace Stubs.Passport
                 Console.WriteLine("passport stand-in listening on " + server.BaseUrl);
                 var done = new ManualResetEvent(false);
                 Console.CancelKeyPress += (s, e) => { e.Cancel = true; done.Set(); };
-                var started = DateTime.UtcNow;
-                new Thread(() =>
-                {
-                    // Stop when stdin closes; stdin that is empty from the start (e.g. < /dev/null) means "run until killed".
-                    bool readAny = false;
-                    try { while (Console.In.ReadLine() != null) readAny = true; } catch (IOException) { return; }
-                    if (readAny || DateTime.UtcNow - started > TimeSpan.FromSeconds(2)) done.Set();
-                }) { IsBackground = true }.Start();
                 done.WaitOne();
             }
             return 0;

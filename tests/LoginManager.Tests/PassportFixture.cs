@@ -100,22 +100,17 @@ namespace LoginManagerTests
 
         public static long LogLength()
         {
-            FileInfo log = new FileInfo(LogPath);
+            FileInfo log = new FileInfo(zenteVia.DevLog.LogFilePath);
             return log.Exists ? log.Length : 0;
         }
 
         public static string LogSince(long position)
         {
-            using (var stream = new FileStream(LogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var stream = new FileStream(zenteVia.DevLog.LogFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 stream.Seek(position, SeekOrigin.Begin);
                 return new StreamReader(stream).ReadToEnd();
             }
-        }
-
-        static string LogPath
-        {
-            get { return Path.Combine(Path.GetTempPath(), "LoginManagerLogs", "zenteVia.log"); }
         }
 
         public void Dispose()
@@ -132,6 +127,21 @@ namespace LoginManagerTests
                         key.SetValue(Settings[i], savedSettings[i]);
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Tests that share the stand-in passport and its login manager.
+    /// </summary>
+    public abstract class PassportTests
+    {
+        protected readonly PassportFixture passport;
+        protected readonly zenteVia.LoginManager manager;
+
+        protected PassportTests(PassportFixture fixture)
+        {
+            passport = fixture;
+            manager = fixture.Manager;
         }
     }
 

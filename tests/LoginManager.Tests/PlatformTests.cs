@@ -5,19 +5,12 @@ using Xunit;
 namespace LoginManagerTests
 {
     [Collection("passport")]
-    public class PlatformTests
+    public class PlatformTests : PassportTests
     {
         // Under Mono this names a file of that literal name in the current folder.
         const string LauncherFile = "C:\\\\ProgramData\\\\TellenixSystemes\\\\3DEXPERIENCELauncher\\\\data.shared";
 
-        readonly PassportFixture passport;
-        readonly zenteVia.LoginManager manager;
-
-        public PlatformTests(PassportFixture fixture)
-        {
-            passport = fixture;
-            manager = fixture.Manager;
-        }
+        public PlatformTests(PassportFixture fixture) : base(fixture) { }
 
         string TenantUrl(string tenant, string service)
         {

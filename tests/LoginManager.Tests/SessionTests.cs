@@ -9,16 +9,9 @@ using Xunit;
 namespace LoginManagerTests
 {
     [Collection("passport")]
-    public class SessionTests
+    public class SessionTests : PassportTests
     {
-        readonly PassportFixture passport;
-        readonly zenteVia.LoginManager manager;
-
-        public SessionTests(PassportFixture fixture)
-        {
-            passport = fixture;
-            manager = fixture.Manager;
-        }
+        public SessionTests(PassportFixture fixture) : base(fixture) { }
 
         [Fact]
         public void UserLogin_WithStoredTicket_GivesTheSessionOfThatUser()

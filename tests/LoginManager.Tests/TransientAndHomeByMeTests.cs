@@ -10,16 +10,9 @@ using Xunit;
 namespace LoginManagerTests
 {
     [Collection("passport")]
-    public class TransientAndHomeByMeTests
+    public class TransientAndHomeByMeTests : PassportTests
     {
-        readonly PassportFixture passport;
-        readonly zenteVia.LoginManager manager;
-
-        public TransientAndHomeByMeTests(PassportFixture fixture)
-        {
-            passport = fixture;
-            manager = fixture.Manager;
-        }
+        public TransientAndHomeByMeTests(PassportFixture fixture) : base(fixture) { }
 
         static HttpClient BrowserWithTicket(string baseUrl, string ticket)
         {
