@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Linq;
 using System.Windows.Forms;
 using zenteVia.Client;
 using Newtonsoft.Json;
@@ -244,9 +245,9 @@ namespace zenteVia
 
               
 
-                // Only null, not an empty string, reaches the WinINet fallback. getCASCookie
-                // returns an empty string when offline or when it catches an exception.
-                if (accessToken == null)
+                // getCASCookie gives an empty string when it finds no cookie, so that is when the
+                // WinINet fallback is tried.
+                if (string.IsNullOrEmpty(accessToken))
                 {
                     accessToken = LoginUtils.GetCasCookieWinINet(LoginUtils.getPassportURL());
                 }
@@ -370,7 +371,7 @@ namespace zenteVia
 
         /// <summary>
         /// The single https address in the launcher's local data file, or "" when the file is
-        /// missing or holds no single address. A file without '{' throws.
+        /// missing or holds no single address.
         /// </summary>
         private static string readPlatFormURLLocal()
         {
@@ -386,10 +387,9 @@ namespace zenteVia
                 DevLog.WriteLine("data.shared : textData : " + dataShared);
                 if (!string.IsNullOrEmpty(dataShared))
                 {
-                    // This takes the text between the first '{' and the next brace. If the
-                    // file has no '{', index 1 does not exist and the exception reaches the
-                    // caller; getPlatFormURL then also skips the server lookup.
-                    string data_With_2Fs = (dataShared.Split(new char[] { '{', '}' })[1]);
+                    // This takes the text between the first '{' and the next brace. A file with no
+                    // brace gives no text, so no URL, and getPlatFormURL asks the server.
+                    string data_With_2Fs = (dataShared.Split(new char[] { '{', '}' }).ElementAtOrDefault(1) ?? "");
                     Regex r1 = new Regex(@"https://([\w+?\.\w+])+([a-zA-Z0-9\~\!\@\#\$\%\^\&amp;\*\(\)_\-\=\+\\\/\?\.\:\;\'\,]*)?", RegexOptions.IgnoreCase);
                     MatchCollection m1 = r1.Matches(data_With_2Fs);
                     // Exactly one https match is accepted. Zero or several matches leave the
@@ -585,14 +585,16 @@ namespace zenteVia
                     string Unused;
                     // This step runs only when the parent process check passes, the cookie is
                     // still empty, and the platform reports itself as supported. The loop keeps
-                    // prompting for login and re-reading the cookie, and it ends only once a value
-                    // other than empty or "RedirectToLogin" is obtained.
+                    // prompting for login and re-reading the cookie until a value other than empty
+                    // or "RedirectToLogin" is obtained, or a prompt ends with no session (the user
+                    // cancelled or the sign-in failed).
                     if (MiscUtils.IsSWParent() && string.IsNullOrEmpty(cas_String) && SWHttpService.isPlatFormSupported(out Unused))
                     {
                         do
                         {
                             LoginUtils.RedirectToLogin = false;
-                            userLogin();
+                            if (string.IsNullOrEmpty(userLogin()))
+                                break;
                             cas_String = LoginUtils.getCASCookie();
                         } while (string.IsNullOrEmpty(cas_String) || cas_String == "RedirectToLogin");
                     }

@@ -11,13 +11,14 @@ namespace zenteVia
         public OfficeDocConversion OfficeDocConversion { get; set; }
         public DFSObjectStorage DFSObjectStorage { get; set; }
         /// <summary>
-        /// This is a nested type, not a property, so no "SemanticGraphIndex" value from the JSON is
-        /// stored on this object.
+        /// The type of the "SemanticGraphIndex" entry, which _SemanticGraphIndex receives.
         /// </summary>
         public class SemanticGraphIndex
         {
             public string url { get; set; }
         }
+        [JsonProperty("SemanticGraphIndex")]
+        public SemanticGraphIndex _SemanticGraphIndex { get; set; }
         /// <summary>
         /// Keys that start with a digit need JsonProperty because a C# member name cannot; removing
         /// one of these attributes makes that service silently stay null.

@@ -112,6 +112,9 @@ namespace zenteVia
         [DllImport("Advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool CredDelete(string target, CRED_TYPE type, int reservedFlag);
 
+        [DllImport("Advapi32.dll", SetLastError = true)]
+        private static extern void CredFree(IntPtr buffer);
+
         [DllImport("credui")]
         static extern CredUIReturnCodes CredUIPromptForCredentials(
         ref CREDUI_INFO creditUR,
@@ -353,20 +356,24 @@ namespace zenteVia
 
                 wsi.ProxyUserName = ProxyUserNameIn;
                 wsi.ProxyPassword = ProxyPasswordIn;
-                Stream myStream = ServerAPI.GetUserPlatFormData(urlWebServices, wsi, out ret);
-                System.Drawing.Image imageobj = null;
-                // A null or non-image stream throws here. The exception is caught and the result
-                // is false.
-                imageobj = System.Drawing.Image.FromStream(myStream);
-                
-                // The image is copied into a new Bitmap before saving, so the save writes a bitmap
-                // built from the decoded image rather than the image object read from the stream.
-                Bitmap bitmap = new Bitmap(imageobj);
-                if (bitmap != null)
+                // The stream, the decoded image and the bitmap are disposed on the way out.
+                using (Stream myStream = ServerAPI.GetUserPlatFormData(urlWebServices, wsi, out ret))
                 {
-                    bitmap.Save(avatarFileName);
-                    DevLog.WriteLine(" bitmap.Save @  : " + avatarFileName, true, 386);
-                    bRet = true;
+                    System.Drawing.Image imageobj = null;
+                    // A null or non-image stream throws here. The exception is caught and the result
+                    // is false.
+                    imageobj = System.Drawing.Image.FromStream(myStream);
+                
+                    // The image is copied into a new Bitmap before saving, so the save writes a bitmap
+                    // built from the decoded image rather than the image object read from the stream.
+                    using (imageobj)
+                    using (Bitmap bitmap = new Bitmap(imageobj))
+                    if (bitmap != null)
+                    {
+                        bitmap.Save(avatarFileName);
+                        DevLog.WriteLine(" bitmap.Save @  : " + avatarFileName, true, 386);
+                        bRet = true;
+                    }
                 }
 
             }
@@ -408,12 +415,11 @@ namespace zenteVia
                     proxyPassword = System.Text.Encoding.Unicode.GetString(passwordBytes);
                     proxyUserName = authInfo.userName;
                 }
-                // Runs whether or not CredRead succeeded, so the pointer is released only when it
-                // is non-zero.
+                // Runs whether or not CredRead succeeded, so the buffer the credential store
+                // allocated is released with CredFree only when the pointer is non-zero.
                 if (!authInfoPrt.Equals(IntPtr.Zero))
                 {
-                    System.Runtime.InteropServices.Marshal.DestroyStructure(authInfoPrt,
-                                                            typeof(IntPtr));
+                    CredFree(authInfoPrt);
                     authInfoPrt = IntPtr.Zero;
                 }
             }

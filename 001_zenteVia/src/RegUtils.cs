@@ -44,11 +44,13 @@ namespace zenteVia
 
                 if (solidworksKey != null)
                 {
-                    // The parent key handle is reassigned without being disposed.
-                    solidworksKey = solidworksKey.OpenSubKey(loginManagerServiceSubKey);
+                    // Both the parent and the child key handles are disposed on the way out.
+                    using (RegistryKey parentKey = solidworksKey)
+                        solidworksKey = parentKey.OpenSubKey(loginManagerServiceSubKey);
                     if (solidworksKey != null)
                     {
-                        return (String)solidworksKey.GetValue(regValStr);
+                        using (solidworksKey)
+                            return (String)solidworksKey.GetValue(regValStr);
                     }
                     return null;
                 }
@@ -215,9 +217,9 @@ namespace zenteVia
 
             if (!string.IsNullOrEmpty(urlForOnPremise))
             {
-                // When the URL has no ".com", IndexOf returns -1. Substring(0, 3) then keeps only
-                // the first three characters.
-                urlForOnPremise = urlForOnPremise.Substring(0, urlForOnPremise.IndexOf(".com") + 4);
+                // The URL is cut after ".com"; a URL without ".com" keeps its scheme and host.
+                int comEnd = urlForOnPremise.IndexOf(".com") + 4;
+                urlForOnPremise = comEnd > 3 ? urlForOnPremise.Substring(0, comEnd) : new Uri(urlForOnPremise).GetLeftPart(UriPartial.Scheme) + new Uri(urlForOnPremise).Host;
                 urlForOnPremise += ":453/iam";
             }
             DevLog.WriteLine("urlForOnPremise: " + urlForOnPremise);

@@ -180,9 +180,8 @@ namespace zenteVia
                     {
                         string userLocalAppData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
                         string ZTNA_PortFile = userLocalAppData + @"\DassaultSystemes\CATTemp\ENOUSWC\decdshub.port";
-                        // A missing file or non-numeric content throws. This method does not catch
-                        // that.
-                        ZTNA_Port = int.Parse(System.IO.File.ReadAllText(ZTNA_PortFile));
+                        // A missing file or non-numeric content leaves the port 0.
+                        int.TryParse(System.IO.File.Exists(ZTNA_PortFile) ? System.IO.File.ReadAllText(ZTNA_PortFile) : "", out ZTNA_Port);
                     }
                     DevLog.WriteLine("decdshub.port  ZTNA_Port is: " + ZTNA_Port.ToString());
                 }
@@ -537,6 +536,7 @@ namespace zenteVia
                     StreamReader MyReader = new System.IO.StreamReader(retStream);
                     returnString = MyReader.ReadToEnd();
                 }
+                res.Close();
             }
             catch (Exception ex)
             {

@@ -131,6 +131,45 @@ namespace LoginManagerTests
     }
 
     /// <summary>
+    /// A web server on a free loopback port that answers every request with a plain-text page, as
+    /// a passport under maintenance does.
+    /// </summary>
+    public sealed class PlainTextServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly string BaseUrl;
+
+        public PlainTextServer()
+        {
+            TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
+            portFinder.Start();
+            BaseUrl = "http://127.0.0.1:" + ((IPEndPoint)portFinder.LocalEndpoint).Port;
+            portFinder.Stop();
+            listener.Prefixes.Add(BaseUrl + "/");
+            listener.Start();
+            new System.Threading.Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); }
+                    catch (HttpListenerException) { return; }
+                    catch (ObjectDisposedException) { return; }
+                    byte[] page = System.Text.Encoding.UTF8.GetBytes("Service under maintenance");
+                    context.Response.ContentType = "text/plain";
+                    context.Response.OutputStream.Write(page, 0, page.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+    }
+
+    /// <summary>
     /// Tests that share the stand-in passport and its login manager.
     /// </summary>
     public abstract class PassportTests

@@ -31,9 +31,9 @@ namespace LoginManagerTests
                 Assert.Equal("", manager.getPlatFormURLLocal());
                 Assert.Equal(TenantUrl(PassportFixture.Tenant, "dashboard"), manager.getPlatFormURL());
 
-                File.WriteAllText(LauncherFile, "no braces");
+                File.WriteAllText(LauncherFile, "no braces https://r1.platform.example/dashboard");
                 Assert.Equal("", manager.getPlatFormURLLocal());
-                Assert.Equal("", manager.getPlatFormURL());
+                Assert.Equal(TenantUrl(PassportFixture.Tenant, "dashboard"), manager.getPlatFormURL());
             }
             finally
             {

@@ -77,6 +77,46 @@ namespace LoginManagerTests
         }
 
         [Fact]
+        public void APassportAnsweringPlainText_EndsTheSession_AndFailsTheLogin()
+        {
+            passport.SignIn();
+            Assert.Equal("alice", (string)JObject.Parse(manager.getLoggedInUser())["m_username"]);
+            try
+            {
+                using (var maintenance = new PlainTextServer())
+                {
+                    PassportFixture.SetSetting("PassportURL", maintenance.BaseUrl);
+                    Assert.True(manager.init());
+                    long start = PassportFixture.LogLength();
+
+                    Assert.Equal("", manager.getLoggedInUserData());
+                    Assert.Equal("", PassportFixture.ReadValue(PassportFixture.AppKey, "CAS"));
+                    Assert.Equal("", manager.verifyUser("alice", "alice-pass"));
+                    Assert.Contains("Login Failed!!", PassportFixture.LogSince(start));
+                }
+            }
+            finally
+            {
+                PassportFixture.SetSetting("PassportURL", passport.BaseUrl);
+                manager.init();
+            }
+        }
+
+        [Fact]
+        public void TheSessionFile_IsWrittenAndReadBack_WithTextThatIsNotAscii()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            var session = new zenteVia.Client.userSessionData { m_firstname = "Zoë", m_lastname = "Müller-Łukasz" };
+
+            zenteVia.Utils.XmlSerialization.WriteToXmlFile(file, session);
+            zenteVia.Client.userSessionData read = zenteVia.Utils.XmlSerialization.ReadFromXmlFile<zenteVia.Client.userSessionData>(file);
+            System.IO.File.Delete(file);
+
+            Assert.Equal("Zoë", read.m_firstname);
+            Assert.Equal("Müller-Łukasz", read.m_lastname);
+        }
+
+        [Fact]
         public void VerifyUser_WithAnExistingSession_GivesThatSession_AndSendsNothing()
         {
             passport.SignIn();

@@ -506,9 +506,8 @@ namespace zenteVia.Client
 
                 }
 
-                // The destination is appended without URL encoding, so its own query string
-                // becomes part of this URL.
-                accessHelperUrl = currUserData.IdpUrl + "/nidp/app?id=dtsso&mid=" + currUserData.MachineId + "&token=" + currUserData.AccessToken + "&target=" + destUrl;
+                // The destination is URL encoded, so its own query string stays part of the target.
+                accessHelperUrl = currUserData.IdpUrl + "/nidp/app?id=dtsso&mid=" + currUserData.MachineId + "&token=" + currUserData.AccessToken + "&target=" + Uri.EscapeDataString(destUrl);
 
             }
 

@@ -8,7 +8,10 @@ using Newtonsoft.Json;
 
 namespace zenteVia.Client
 {
-    class userSessionData
+    /// <summary>
+    /// Public, because XmlSerializer writes the session file only for a public type.
+    /// </summary>
+    public class userSessionData
     {
         public string m_statusDescription;
         public string m_username;
@@ -293,9 +296,13 @@ namespace zenteVia.Client
             string retVal;
 
 
-            retVal = dictObj["status"];
-            // Only the exact lowercase strings "success" and "error" are recognised; any other
-            // status leaves loginData null.
+            // A reply that is not a JSON object with a "status" string leaves retVal null, so
+            // loginData stays null. Only the exact lowercase strings "success" and "error" are
+            // recognised; any other status leaves loginData null.
+            object status = null;
+            if (dictObj is System.Collections.Generic.Dictionary<string, object> reply)
+                reply.TryGetValue("status", out status);
+            retVal = status as string;
             if (retVal == "success")
             {
                 
@@ -407,10 +414,11 @@ namespace zenteVia.Client
                 {
                     DevLog.WriteLine("\n *** serverResponse Empty:Not json , mediaType " + mediaType, true);
                     
-                    DevLog.WriteLine("UserNameId: " + LoginUtils.m_api_authenticated_user_me_Response.fields.user_uuid, true);
+                    DevLog.WriteLine("UserNameId: " + LoginUtils.m_api_authenticated_user_me_Response?.fields.user_uuid, true);
                     // A response that is not JSON is treated as an expired session, so every
-                    // stored cookie for this server is cleared.
+                    // stored cookie for this server is cleared, and so is the profile read before.
                     RegUtils.clearAllCAScookieInRegistry(LoginUtils.m_DSServerInfo);
+                    LoginUtils.m_api_authenticated_user_me_Response = null;
                 }
 
                 if (LoginUtils.m_api_authenticated_user_me_Response != null )
@@ -465,9 +473,9 @@ namespace zenteVia.Client
             return retVal;
         }
         /// <summary>
-        /// Returns null when no cookie is stored, the request throws, or no profile has ever been
-        /// parsed; otherwise returns a session marked logged in with RefreshToken set to an empty
-        /// string.
+        /// Returns null when no cookie is stored, the request throws, the reply is not JSON, or no
+        /// profile has ever been parsed; otherwise returns a session marked logged in with
+        /// RefreshToken set to an empty string.
         /// </summary>
         public userSessionData getCurrentlyLoggedInUser(string windowsUserName,bool downloadAvatar=true)
         {
@@ -518,12 +526,14 @@ namespace zenteVia.Client
                 {
                     DevLog.WriteLine("\n *** serverResponse Not json, mediaType : " + mediaType, true);
                     // A response that is not JSON is taken to mean the cookie no longer works, so
-                    // every stored cookie for this server is removed.
+                    // every stored cookie for this server is removed, and so is the profile read
+                    // before.
                     RegUtils.clearAllCAScookieInRegistry(LoginUtils.m_DSServerInfo);
+                    LoginUtils.m_api_authenticated_user_me_Response = null;
                 }
 
-                // This tests the shared static, which may still hold a profile parsed by an
-                // earlier call.
+                // This tests the shared static, which holds the profile parsed by this call or,
+                // when a JSON reply failed to parse, by an earlier one.
                 if (LoginUtils.m_api_authenticated_user_me_Response != null)
                 {
 

@@ -115,9 +115,9 @@ namespace zenteVia.UI
         {
             DevLog.WriteLine("LoginFormCEF_Load");
             Guid classID = new Guid("3DB0ECFC-7271-457C-9C7B-5B6D48A73A2B");
-            // With throwOnError true this throws when the class is not registered, and since it
-            // sits before the try, that exception leaves the Load handler.
-            Type classType = System.Type.GetTypeFromCLSID(classID, true);
+            // throwOnError is false, so nothing leaves the Load handler before the try below and a
+            // machine without the browser component still gets the not-installed warning.
+            Type classType = System.Type.GetTypeFromCLSID(classID, false);
             try
             {
                 LangResourceManager.Instance.Initialize();

@@ -74,7 +74,7 @@ namespace zenteVia.Utils
             inputXmlStream.Close();
 
             //Encrypted stream
-            byte[] bInput = Encoding.ASCII.GetBytes(inputXMlStr);
+            byte[] bInput = Encoding.UTF8.GetBytes(inputXMlStr);
             CryptoStream cStreamEncrypted = new CryptoStream(outputStream, SCSP.CreateEncryptor(), CryptoStreamMode.Write);
             cStreamEncrypted.Write(bInput, 0, bInput.Length);
             cStreamEncrypted.Close();
@@ -148,7 +148,7 @@ namespace zenteVia.Utils
                 return null;
             }
          
-            byte[] bOutput = Encoding.ASCII.GetBytes(inputXMlStr);
+            byte[] bOutput = Encoding.UTF8.GetBytes(inputXMlStr);
             MemoryStream outputStream = new MemoryStream(bOutput);
             outputStreamReader.Close();
             inputStream.Close();
