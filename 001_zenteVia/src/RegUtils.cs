@@ -219,7 +219,7 @@ namespace zenteVia
             {
                 // The URL is cut after ".com"; a URL without ".com" keeps its scheme and host.
                 int comEnd = urlForOnPremise.IndexOf(".com") + 4;
-                urlForOnPremise = comEnd > 3 ? urlForOnPremise.Substring(0, comEnd) : new Uri(urlForOnPremise).GetLeftPart(UriPartial.Scheme) + new Uri(urlForOnPremise).Host;
+                urlForOnPremise = comEnd > 3 ? urlForOnPremise.Substring(0, comEnd) : new Uri(urlForOnPremise).GetComponents(UriComponents.Scheme | UriComponents.Host, UriFormat.UriEscaped);
                 urlForOnPremise += ":453/iam";
             }
             DevLog.WriteLine("urlForOnPremise: " + urlForOnPremise);

@@ -31,11 +31,7 @@ namespace LoginManagerTests
         public PassportFixture()
         {
             savedSettings = Settings.Select(name => ReadValue(AppKey, name)).ToArray();
-            TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
-            portFinder.Start();
-            int port = ((IPEndPoint)portFinder.LocalEndpoint).Port;
-            portFinder.Stop();
-            server = new PassportServer(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "passport-data.json"));
+            server = new PassportServer(FreePort(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "passport-data.json"));
             server.Start();
             SetSetting("PassportURL", BaseUrl);
             SetSetting("Tenant", Tenant);
@@ -47,6 +43,15 @@ namespace LoginManagerTests
         }
 
         public string BaseUrl { get { return server.BaseUrl; } }
+
+        public static int FreePort()
+        {
+            TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
+            portFinder.Start();
+            int port = ((IPEndPoint)portFinder.LocalEndpoint).Port;
+            portFinder.Stop();
+            return port;
+        }
 
         public static void SetSetting(string name, string value)
         {
@@ -141,10 +146,7 @@ namespace LoginManagerTests
 
         public PlainTextServer()
         {
-            TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
-            portFinder.Start();
-            BaseUrl = "http://127.0.0.1:" + ((IPEndPoint)portFinder.LocalEndpoint).Port;
-            portFinder.Stop();
+            BaseUrl = "http://127.0.0.1:" + PassportFixture.FreePort();
             listener.Prefixes.Add(BaseUrl + "/");
             listener.Start();
             new System.Threading.Thread(() =>
