@@ -50,7 +50,7 @@ namespace zenteVia
             // The stored cookie may still carry a "name=" prefix. That prefix is stripped so the
             // value is not sent twice.
             String casCookieKeyNeeded = RemoveCasCookieKey(m_DSServerInfoIn);
-            String domainWithDot = GetDomain(m_DSServerInfoIn.PassportUrl);//".3ds.com";
+            String domain = GetDomain(m_DSServerInfoIn.PassportUrl);
             Uri passportUrlUri = new Uri(m_DSServerInfoIn.PassportUrl);
 
 
@@ -58,17 +58,17 @@ namespace zenteVia
             {
                 // If GetDomain returns a domain the passport host does not match,
                 // CookieContainer.Add throws CookieException.
-                Cookie castGCkeyCookie = new Cookie(GetCASTGCStringWithClusterIds(m_DSServerInfoIn.Cluster, m_DSServerInfoIn.SubCluster), casCookieKeyNeeded, "/", domainWithDot);
-                Cookie castGCkeyCookieTentant = new Cookie(GetCASTGCKey(true, m_DSServerInfoIn.Tenant), casCookieKeyNeeded);
-                iContainer.Add(passportUrlUri, castGCkeyCookieTentant);
-                iContainer.Add(passportUrlUri, castGCkeyCookie);
+                Cookie clusterCookie = new Cookie(GetCASTGCStringWithClusterIds(m_DSServerInfoIn.Cluster, m_DSServerInfoIn.SubCluster), casCookieKeyNeeded, "/", domain);
+                Cookie tenantCookie = new Cookie(GetCASTGCKey(true, m_DSServerInfoIn.Tenant), casCookieKeyNeeded);
+                iContainer.Add(passportUrlUri, tenantCookie);
+                iContainer.Add(passportUrlUri, clusterCookie);
                 return;
             }
 
-            Cookie castGCkeyCookieDefult = new Cookie(GetCASTGCKey(false, m_DSServerInfoIn.Tenant), casCookieKeyNeeded, "/", domainWithDot);
-            Cookie castGCkeyCookie2 = new Cookie(GetCASTGCKey(m_DSServerInfoIn.IsMultiTenant, m_DSServerInfoIn.Tenant), casCookieKeyNeeded);
-            iContainer.Add(passportUrlUri, castGCkeyCookieDefult);
-            iContainer.Add(passportUrlUri, castGCkeyCookie2);
+            Cookie defaultCookie = new Cookie(GetCASTGCKey(false, m_DSServerInfoIn.Tenant), casCookieKeyNeeded, "/", domain);
+            Cookie hostCookie = new Cookie(GetCASTGCKey(m_DSServerInfoIn.IsMultiTenant, m_DSServerInfoIn.Tenant), casCookieKeyNeeded);
+            iContainer.Add(passportUrlUri, defaultCookie);
+            iContainer.Add(passportUrlUri, hostCookie);
 
         }
 
@@ -79,11 +79,9 @@ namespace zenteVia
         private static String GetCASTGCKey(bool iWithTenant, string tenantIDIn)
         {
             String castGCKey = "CASTGC";
-            string tentantID = tenantIDIn;
-            if (iWithTenant && tentantID.Length > 0)
+            if (iWithTenant && tenantIDIn.Length > 0)
             {
-                string sTenant = tentantID.ToLower();
-                castGCKey = castGCKey + "_" + sTenant;
+                castGCKey = castGCKey + "_" + tenantIDIn.ToLower();
             }
             return castGCKey;
         }
@@ -97,16 +95,14 @@ namespace zenteVia
             DevLog.WriteLine("GetCASTGCStringWithClusterIds");
             DevLog.WriteLine("clusterNameIn " + clusterNameIn);
             DevLog.WriteLine("subClusterNameIn " + subClusterNameIn);
-            String passportUrlKey = "";
-            string clusterName = clusterNameIn;
-            string subClusterName = subClusterNameIn;
-            if (string.IsNullOrEmpty(subClusterName) || string.IsNullOrEmpty(clusterName))
+            String clusterCookieName = "";
+            if (string.IsNullOrEmpty(subClusterNameIn) || string.IsNullOrEmpty(clusterNameIn))
             {
-                return passportUrlKey;
+                return clusterCookieName;
 
             }
-            passportUrlKey = "CASTGC" + "_" + clusterName.ToLower() + "_" + subClusterName.ToLower();
-            return passportUrlKey;
+            clusterCookieName = "CASTGC" + "_" + clusterNameIn.ToLower() + "_" + subClusterNameIn.ToLower();
+            return clusterCookieName;
         }
 
 
@@ -118,8 +114,7 @@ namespace zenteVia
         public static Boolean isZTNA()
         {
             bool ZTNA = false;
-            string env_DSYCommunicationHub = string.Empty;
-            env_DSYCommunicationHub = System.Environment.GetEnvironmentVariable("DSYCommunicationHub");
+            string env_DSYCommunicationHub = System.Environment.GetEnvironmentVariable("DSYCommunicationHub");
             if (!string.IsNullOrEmpty(env_DSYCommunicationHub))
             {
                 DevLog.WriteLine("DSYCommunicationHub ENV is Set");
@@ -130,8 +125,7 @@ namespace zenteVia
                 RegistryKey ZTNA_Key = Registry.CurrentUser.OpenSubKey(ZTNA_KeyPath);
                 if (ZTNA_Key != null)
                 {
-                    bool ZTNA_OFF = false;
-                    ZTNA_OFF = Convert.ToBoolean(ZTNA_Key.GetValue("ZTNA_OFF"));
+                    bool ZTNA_OFF = Convert.ToBoolean(ZTNA_Key.GetValue("ZTNA_OFF"));
 
                     if (ZTNA_OFF)
                     {
@@ -156,9 +150,8 @@ namespace zenteVia
             {
 
                 Int32 ZTNA_Port = 0;
-                // The format string has no placeholder, so the "2026" argument is ignored. The
-                // path is always the SolidWorksPDM key, whatever the host process.
-                string ZTNA_KeyPath = String.Format(@"Software\Tellenix Systemes\SolidWorksPDM\Servers\3DEXPERIENCE", "2026");
+                // The path is always the SolidWorksPDM key, whatever the host process.
+                string ZTNA_KeyPath = @"Software\Tellenix Systemes\SolidWorksPDM\Servers\3DEXPERIENCE";
                 DevLog.WriteLine("RUNNING_ComHubPort At: " + ZTNA_KeyPath);
 
                 RegistryKey ZTNA_Key = Registry.CurrentUser.OpenSubKey(ZTNA_KeyPath);
@@ -299,7 +292,6 @@ namespace zenteVia
             System.IO.Stream platformStream = null;
             responseContentType = string.Empty;
             string iPassportUrl = m_DSServerInfoIn.PassportUrl;
-            string iCasCookie = m_DSServerInfoIn.CASCookie;
             string ProxyUserNameIn = m_DSServerInfoIn.ProxyUserName;
             string ProxyPasswordIn = m_DSServerInfoIn.ProxyPassword;
 
@@ -362,28 +354,27 @@ namespace zenteVia
         }
         public static String RemoveCasCookieKey(ServerInfo m_DSServerInfoIn)
         {
-            String castGCkeyCasKookie = m_DSServerInfoIn.CASCookie;
-            String CASTGC_IDX_KEYxs = castGCkeyCasKookie.Replace(GetCASTGCKey(false, m_DSServerInfoIn.Tenant) + "=", "");
-            CASTGC_IDX_KEYxs = CASTGC_IDX_KEYxs.Replace(GetCASTGCKey(true, m_DSServerInfoIn.Tenant) + "=", "");
+            String casCookieValue = m_DSServerInfoIn.CASCookie.Replace(GetCASTGCKey(false, m_DSServerInfoIn.Tenant) + "=", "");
+            casCookieValue = casCookieValue.Replace(GetCASTGCKey(true, m_DSServerInfoIn.Tenant) + "=", "");
             String clusterKey = GetCASTGCStringWithClusterIds(m_DSServerInfoIn.Cluster, m_DSServerInfoIn.SubCluster);
             if (!string.IsNullOrEmpty(clusterKey))
             {
-                CASTGC_IDX_KEYxs = CASTGC_IDX_KEYxs.Replace(clusterKey + "=", "");
+                casCookieValue = casCookieValue.Replace(clusterKey + "=", "");
             }
-            return CASTGC_IDX_KEYxs;
+            return casCookieValue;
         }
 
         public static String RemoveCasCookieKey(string iCasCookie, string tenantIDIn, string clusterNameIn, string subClusterNameIn)
         {
             DevLog.WriteLine("RemoveCasCookieKey , clusterNameIn: " + clusterNameIn + ",  subClusterNameIn: " + subClusterNameIn);
-            String CASTGC_IDX_KEYxs = iCasCookie.Replace(GetCASTGCKey(false, tenantIDIn) + "=", "");
-            CASTGC_IDX_KEYxs = CASTGC_IDX_KEYxs.Replace(GetCASTGCKey(true, tenantIDIn) + "=", "");
+            String casCookieValue = iCasCookie.Replace(GetCASTGCKey(false, tenantIDIn) + "=", "");
+            casCookieValue = casCookieValue.Replace(GetCASTGCKey(true, tenantIDIn) + "=", "");
             String clusterKey = GetCASTGCStringWithClusterIds(clusterNameIn, subClusterNameIn);
             if (!string.IsNullOrEmpty(clusterKey))
             {
-                CASTGC_IDX_KEYxs = CASTGC_IDX_KEYxs.Replace(clusterKey + "=", "");
+                casCookieValue = casCookieValue.Replace(clusterKey + "=", "");
             }
-            return CASTGC_IDX_KEYxs;
+            return casCookieValue;
         }
         /// <summary>
         /// Performs a GET of PassportUrl + APIQueryString with the ticket cookies and returns the
@@ -431,7 +422,6 @@ namespace zenteVia
                 }
                 SetCasCookieToContainer(handler.CookieContainer, m_DSServerInfoIn);
                 HttpClient client = new HttpClient(handler);
-                CookieCollection cookies = handler.CookieContainer.GetCookies(passportUrlUri);
                 String url = m_DSServerInfoIn.PassportUrl + APIQueryString;
 
                 using (HttpResponseMessage response = client.GetAsync(url).Result)
@@ -452,9 +442,9 @@ namespace zenteVia
                         {
                             // The final request URI is compared. When it lands on the login path,
                             // the stored ticket is cleared everywhere.
-                            string Acknowledge = response.RequestMessage.RequestUri.AbsolutePath;
+                            string finalPath = response.RequestMessage.RequestUri.AbsolutePath;
                             // lets consider "/3DPassport/login" as login redirection destination
-                            if (String.Compare(Acknowledge, "/3DPassport/login", StringComparison.OrdinalIgnoreCase) == 0)
+                            if (String.Compare(finalPath, "/3DPassport/login", StringComparison.OrdinalIgnoreCase) == 0)
                             {
                                 // the cookie is expired then clear detected cookies
                                 RegUtils.clearAllCAScookieInRegistry(LoginUtils.m_DSServerInfo);
@@ -497,8 +487,6 @@ namespace zenteVia
                 }
                 client.Dispose();
                 handler.Dispose();
-                client = null;
-                handler = null;
             }
             catch (Exception ex)
             {
@@ -525,11 +513,8 @@ namespace zenteVia
                 loginGetrequest.Method = "GET";
                 loginGetrequest.CookieContainer = cookies;
 
-                System.IO.Stream retStream = null;
-                String Accept = string.Empty;
-
                 WebResponse res = loginGetrequest.GetResponse();
-                retStream = res.GetResponseStream();
+                System.IO.Stream retStream = res.GetResponseStream();
                 if (retStream != null)
                 {
                     ContentTypeOut = res.ContentType;
