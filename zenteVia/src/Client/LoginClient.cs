@@ -100,13 +100,11 @@ namespace zenteVia.Client
         {
             //single threading
            
-            userSessionData resp = null;
             // Every session read goes through this lock, so reads never overlap a login or logout
             // in progress.
             lock (notificationLock)
             {
-                resp = m_loginCore.getCurrentlyLoggedInUser(System.Environment.UserName, downloadAvatar);
-                return resp;
+                return m_loginCore.getCurrentlyLoggedInUser(System.Environment.UserName, downloadAvatar);
             }
         }
 
@@ -134,9 +132,9 @@ namespace zenteVia.Client
                     }
 
                     // modify cache data
-                    using (RegistryKey serVkey = Registry.CurrentUser.CreateSubKey(servPath))
+                    using (RegistryKey serverKey = Registry.CurrentUser.CreateSubKey(servPath))
                     {
-                        serVkey.SetValue("CAS", ""); // it is important to set to empty string - not to delete the value
+                        serverKey.SetValue("CAS", ""); // it is important to set to empty string - not to delete the value
                     }
                 }
                 catch { }
@@ -301,17 +299,17 @@ namespace zenteVia.Client
 
         string getMachineId(string windowsUserName)
         {
-            string adfUniqueId = MiscUtils.GetUniqueName();
+            string uniqueKey = MiscUtils.GetUniqueName();
             // The id is a hash of the Windows user name joined with the machine's unique name, so
             // it differs per user on the same machine.
-            return MiscUtils.GetStringHash(windowsUserName + adfUniqueId);
+            return MiscUtils.GetStringHash(windowsUserName + uniqueKey);
         }
 
         // Is Current machine Id valid.. Used by native apps for checking expired access tokens
         private bool isMachineIdValid(string idIn, string windowsUserName)
         {
-            string player1 = getMachineId(windowsUserName);
-            if (player1.Equals(idIn))
+            string machineId = getMachineId(windowsUserName);
+            if (machineId.Equals(idIn))
                 return true;
             return false;
         }
@@ -394,7 +392,7 @@ namespace zenteVia.Client
 
 
                 WebResponse webResponse = null;
-                string logoffMessage = "";
+                string logMessage = "";
                 
                 // Specify the security protocol explicityly,
                 // to prevent "Could not establish a secure channel for SSL/TLS error
@@ -430,17 +428,17 @@ namespace zenteVia.Client
                         streamWriter.Close();
                     }
 
-                    logoffMessage = "Requesting New Access Token from: " + currUserData.IdpUrl + "/nidp/app?id=dtsso&op=refresh";
-                    DevLog.WriteLine(logoffMessage, true);
-                    logoffMessage = "Request payload data: " + data;
-                    DevLog.WriteLine(logoffMessage, true);
+                    logMessage = "Requesting New Access Token from: " + currUserData.IdpUrl + "/nidp/app?id=dtsso&op=refresh";
+                    DevLog.WriteLine(logMessage, true);
+                    logMessage = "Request payload data: " + data;
+                    DevLog.WriteLine(logMessage, true);
 
                     webResponse = accessRequest.GetResponse();
                 }
                 catch (WebException we)
                 {
-                    logoffMessage = "WebException encountered: " + we.Message;
-                    DevLog.WriteLine(logoffMessage, true);
+                    logMessage = "WebException encountered: " + we.Message;
+                    DevLog.WriteLine(logMessage, true);
 
                 }
 
@@ -456,23 +454,23 @@ namespace zenteVia.Client
                 {
                     resp = streamReader.ReadToEnd();
                 }
-                logoffMessage = "AcessToken-Refresh Response from server received, length: " + resp.Length;
-                DevLog.WriteLine(logoffMessage, true);
+                logMessage = "AcessToken-Refresh Response from server received, length: " + resp.Length;
+                DevLog.WriteLine(logMessage, true);
 
                 // Assumes a JSON object response. A missing "status" key throws
                 // KeyNotFoundException to the caller.
-                dynamic data1 = new JavaScriptSerializer().DeserializeObject(resp);
+                dynamic refreshReply = new JavaScriptSerializer().DeserializeObject(resp);
 
-                if (data1["status"] == "success")
+                if (refreshReply["status"] == "success")
                 {
                     // Only the access token is replaced; the refresh token and machine id stay as
                     // stored.
-                    currUserData.AccessToken = data1["access_token"];
+                    currUserData.AccessToken = refreshReply["access_token"];
                     // The refreshed session is written back to the credentials file so later reads
                     // of the session see the new token.
                     XmlSerialization.WriteToXmlFile<userSessionData>(this.getUserDetailsFileName(windowsUserName), currUserData, false);
-                    logoffMessage = "AccessToken Refreshed!! New Assertions from server: ";
-                    DevLog.WriteLine(logoffMessage, true);
+                    logMessage = "AccessToken Refreshed!! New Assertions from server: ";
+                    DevLog.WriteLine(logMessage, true);
                     writeJWTDecodedPayloadToLog(getDecodedJWTPayload(currUserData.AccessToken));
                 }
                 else
@@ -519,7 +517,7 @@ namespace zenteVia.Client
         /// Expects the decoded payload dictionary. A payload without an "exp" key throws here, and
         /// getAccessToken catches and logs that.
         /// </summary>
-        private bool acessTokenValid(dynamic accesToken)
+        private bool accessTokenValid(dynamic accessTokenPayload)
         {
             DateTime utcNow = DateTime.UtcNow;
             DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -528,7 +526,7 @@ namespace zenteVia.Client
             // 1,700,000,000 against an exp of 1,699,999,999 counts as expired.
             Int64 expiryEpoch = Convert.ToInt64((utcNow - epoch).TotalSeconds);
 
-            var expVal = accesToken["exp"];
+            var expVal = accessTokenPayload["exp"];
             // A token whose expiry equals the current second already counts as expired.
             if (expiryEpoch >= expVal)
                 return false;
@@ -557,7 +555,7 @@ namespace zenteVia.Client
                     {
                         // Refresh happens only for an expired token. An undecodable token is
                         // returned as it is.
-                        if (!acessTokenValid(jsonObj))
+                        if (!accessTokenValid(jsonObj))
                         {
                             DevLog.WriteLine(" refreshAccessToken ", true);
                             refreshAccessToken(ref currUserData, windowsUserName);
@@ -601,10 +599,8 @@ namespace zenteVia.Client
 
                 lock (notificationLock)
                 {
-                    bool invokeLogin = false;
-                    // The argument is the avatar-download flag, so this read does not download the
-                    // avatar.
-                    resp = this.getLoggedInUser(invokeLogin);
+                    // This read does not download the avatar.
+                    resp = this.getLoggedInUser(downloadAvatar: false);
                     if (resp != null)
                     {
                         respStr = JsonConvert.SerializeObject(resp);

@@ -401,11 +401,7 @@ namespace zenteVia.Client
                     // parsed here leaves the previous value in place for the check further down.
                     LoginUtils.m_api_authenticated_user_me_Response = JsonConvert.DeserializeObject<api_authenticated_user_me_Response>(serverResponse);
 
-                    if (LoginUtils.m_api_authenticated_user_me_Response != null)
-                    {
-                        var UserNameId = LoginUtils.m_api_authenticated_user_me_Response.fields.user_uuid;
-                    }
-                    else
+                    if (LoginUtils.m_api_authenticated_user_me_Response == null)
                     {
                         DevLog.WriteLine("\n Fail to JsonConvert.DeserializeObject ", true);
                     }
@@ -453,11 +449,11 @@ namespace zenteVia.Client
                     retVal.m_isLoggedIn = true;
 
                     string proxyUsernameIn = SWHttpService.GetProxyUsername(passportURL);
-                    string proxyPasswordln = SWHttpService.GetProxyPassword(passportURL);
+                    string proxyPasswordIn = SWHttpService.GetProxyPassword(passportURL);
 
-                    if (!LoginUtils.m_DSServerInfo.UserAvtarUpdated)
+                    if (!LoginUtils.m_DSServerInfo.UserAvatarUpdated)
                     {
-                        SWHttpService.SaveUserAvatarImage(LoginUtils.m_api_authenticated_user_me_Response.fields.username, passportURL, casCookie, proxyUsernameIn, proxyPasswordln, TenantID);
+                        SWHttpService.SaveUserAvatarImage(LoginUtils.m_api_authenticated_user_me_Response.fields.username, passportURL, casCookie, proxyUsernameIn, proxyPasswordIn, TenantID);
                     }
                 }
 
@@ -564,7 +560,7 @@ namespace zenteVia.Client
                     }
                     retVal.m_isLoggedIn=true;
                     string proxyUsernameIn = SWHttpService.GetProxyUsername(passportURL);
-                    string proxyPasswordln = SWHttpService.GetProxyPassword(passportURL);
+                    string proxyPasswordIn = SWHttpService.GetProxyPassword(passportURL);
 
                     // Avatars are only handled when the caller asks and the product is not the
                     // desktop edition.
@@ -576,23 +572,23 @@ namespace zenteVia.Client
                         // background thread and the flag stops further refreshes.
                         if (!(System.IO.File.Exists(dirPath)))
                         {
-                           SWHttpService.SaveUserAvatarImage(LoginUtils.m_api_authenticated_user_me_Response.fields.username, passportURL, casCookie, proxyUsernameIn, proxyPasswordln, TenantID);
+                           SWHttpService.SaveUserAvatarImage(LoginUtils.m_api_authenticated_user_me_Response.fields.username, passportURL, casCookie, proxyUsernameIn, proxyPasswordIn, TenantID);
                         }
                         else
                         {
-                           if (!LoginUtils.m_DSServerInfo.UserAvtarUpdated)
+                           if (!LoginUtils.m_DSServerInfo.UserAvatarUpdated)
                             {
 
                                 System.Threading.Thread thd = new System.Threading.Thread(delegate () 
                                 {
-                                    SWHttpService.SaveUserAvatarImage(LoginUtils.m_api_authenticated_user_me_Response.fields.username, passportURL, casCookie, proxyUsernameIn, proxyPasswordln, TenantID);
+                                    SWHttpService.SaveUserAvatarImage(LoginUtils.m_api_authenticated_user_me_Response.fields.username, passportURL, casCookie, proxyUsernameIn, proxyPasswordIn, TenantID);
 
                                 });
                                 thd.Start();
                                 // The flag is set as soon as the thread starts, not when the
                                 // download finishes, so a failed download is not retried by this
                                 // method.
-                                LoginUtils.m_DSServerInfo.UserAvtarUpdated = true;
+                                LoginUtils.m_DSServerInfo.UserAvatarUpdated = true;
                             }
                         }
                     }
@@ -606,7 +602,7 @@ namespace zenteVia.Client
                     DevLog.WriteLine(" currUserData.Cookiedomain => " + retVal.Cookiedomain, true);
                     DevLog.WriteLine(" ProxyUserNameIn => " + proxyUsernameIn, true);
                     // Only whether a proxy password exists is logged, never its value.
-                    DevLog.WriteLine(" ProxyPasswordIn => " + (string.IsNullOrEmpty(proxyPasswordln) ? "" : "*********"), true);
+                    DevLog.WriteLine(" ProxyPasswordIn => " + (string.IsNullOrEmpty(proxyPasswordIn) ? "" : "*********"), true);
 
                 }
 
@@ -800,9 +796,8 @@ namespace zenteVia.Client
             bool isRedirectURLReceived = false;
             string mediaType = string.Empty;
             string passportURL = LoginUtils.getPassportURL();
-            string casCookie = string.Empty;
             string TenantID = LoginUtils.getTenantId();
-            casCookie = LoginUtils.getCASCookie();
+            string casCookie = LoginUtils.getCASCookie();
             string serverResponse = "";
             if (!string.IsNullOrEmpty(casCookie))
             {
@@ -827,12 +822,7 @@ namespace zenteVia.Client
         /// </summary>
         internal void doUserLogOut(string windowsUserName)
         {
-            userSessionData currUserData1;
-            currUserData1 = getLoggedinUserData(windowsUserName); 
-            if (currUserData1 != null)
-            {
-                currUserData1 = null;
-            }
+            getLoggedinUserData(windowsUserName);
             RegUtils.clearAllCAScookieInRegistry(LoginUtils.m_DSServerInfo);
         }
 
