@@ -134,15 +134,15 @@ namespace zenteVia
          
             belnezoLoginInfo loginInfo = new belnezoLoginInfo();
 
-            loginInfoJsonString omDes = JsonConvert.DeserializeObject<loginInfoJsonString>(userResponseJsonIn);
-            loginInfo.userName = omDes.m_username;
-            loginInfo.firstName = omDes.m_firstname;
-            loginInfo.lastName = omDes.m_lastname;
-            loginInfo.rowID = omDes.m_rowId;
-            loginInfo.aliasName = omDes.m_aliasName;
-            loginInfo.domainName = omDes.Cookiedomain;
-            loginInfo.statusDescription = omDes.m_statusDescription;
-            loginInfo.isLoggedIn = omDes.m_isLoggedIn;
+            loginInfoJsonString loginJson = JsonConvert.DeserializeObject<loginInfoJsonString>(userResponseJsonIn);
+            loginInfo.userName = loginJson.m_username;
+            loginInfo.firstName = loginJson.m_firstname;
+            loginInfo.lastName = loginJson.m_lastname;
+            loginInfo.rowID = loginJson.m_rowId;
+            loginInfo.aliasName = loginJson.m_aliasName;
+            loginInfo.domainName = loginJson.Cookiedomain;
+            loginInfo.statusDescription = loginJson.m_statusDescription;
+            loginInfo.isLoggedIn = loginJson.m_isLoggedIn;
             return loginInfo;
         }
 
@@ -376,27 +376,26 @@ namespace zenteVia
         private static string readPlatFormURLLocal()
         {
             string platformURL = "";
-            string dataShared = "";
             // The path literal contains doubled backslashes inside a regular string, so the
             // runtime path contains double separators.
-            string tempLauncherPath = "C:\\\\ProgramData\\\\TellenixSystemes\\\\3DEXPERIENCELauncher\\\\data.shared";
+            string launcherDataPath = "C:\\\\ProgramData\\\\TellenixSystemes\\\\3DEXPERIENCELauncher\\\\data.shared";
 
-            if (File.Exists(tempLauncherPath))
+            if (File.Exists(launcherDataPath))
             {
-                dataShared = File.ReadAllText(tempLauncherPath);
+                string dataShared = File.ReadAllText(launcherDataPath);
                 DevLog.WriteLine("data.shared : textData : " + dataShared);
                 if (!string.IsNullOrEmpty(dataShared))
                 {
                     // This takes the text between the first '{' and the next brace. A file with no
                     // brace gives no text, so no URL, and getPlatFormURL asks the server.
-                    string data_With_2Fs = (dataShared.Split(new char[] { '{', '}' }).ElementAtOrDefault(1) ?? "");
-                    Regex r1 = new Regex(@"https://([\w+?\.\w+])+([a-zA-Z0-9\~\!\@\#\$\%\^\&amp;\*\(\)_\-\=\+\\\/\?\.\:\;\'\,]*)?", RegexOptions.IgnoreCase);
-                    MatchCollection m1 = r1.Matches(data_With_2Fs);
+                    string firstBracedText = (dataShared.Split(new char[] { '{', '}' }).ElementAtOrDefault(1) ?? "");
+                    Regex httpsAddress = new Regex(@"https://([\w+?\.\w+])+([a-zA-Z0-9\~\!\@\#\$\%\^\&amp;\*\(\)_\-\=\+\\\/\?\.\:\;\'\,]*)?", RegexOptions.IgnoreCase);
+                    MatchCollection matches = httpsAddress.Matches(firstBracedText);
                     // Exactly one https match is accepted. Zero or several matches leave the
                     // URL empty, and the server lookup is used instead.
-                    if (m1.Count == 1)
+                    if (matches.Count == 1)
                     {
-                        platformURL = m1[0].Value;
+                        platformURL = matches[0].Value;
                     }
                 }
             }
@@ -582,13 +581,13 @@ namespace zenteVia
                         DevLog.WriteLine(" \n LoginUtils Detected Redirect To Login 2nd: " + LoginUtils.RedirectToLogin.ToString());
                     }
 
-                    string Unused;
+                    string processName;
                     // This step runs only when the parent process check passes, the cookie is
                     // still empty, and the platform reports itself as supported. The loop keeps
                     // prompting for login and re-reading the cookie until a value other than empty
                     // or "RedirectToLogin" is obtained, or a prompt ends with no session (the user
                     // cancelled or the sign-in failed).
-                    if (MiscUtils.IsSWParent() && string.IsNullOrEmpty(cas_String) && SWHttpService.isPlatFormSupported(out Unused))
+                    if (MiscUtils.IsSWParent() && string.IsNullOrEmpty(cas_String) && SWHttpService.isPlatFormSupported(out processName))
                     {
                         do
                         {
@@ -785,7 +784,7 @@ namespace zenteVia
                     DevLog.WriteLine("SW is offline");
                     return ;
                 }
-                LoginUtils.setenUESAddInStatus(m_isUESAddinLoaded);
+                LoginUtils.setUESAddInStatus(m_isUESAddinLoaded);
             }
             catch (Exception e)
             {

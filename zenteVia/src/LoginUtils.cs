@@ -159,7 +159,7 @@ namespace zenteVia
         /// <summary>
         /// Keeps whether the add-in is loaded as "True" or "False" in the application key.
         /// </summary>
-        public static void setenUESAddInStatus(bool isUESAddinLoaded)
+        public static void setUESAddInStatus(bool isUESAddinLoaded)
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegUtils.getApplicationSubKey()))
             {

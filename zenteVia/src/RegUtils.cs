@@ -84,16 +84,16 @@ namespace zenteVia
             
                 // The per-application key depends on the running process name, so several host
                 // executables each keep their own ticket.
-                string subKey1 = getApplicationSubKey();
+                string applicationSubKey = getApplicationSubKey();
                 // The shared key is cleared as well, so that no other host still holds the ticket.
-                string subKey2 = @"Software\Tellenix Systemes\SolidWorks Shared\Servers\3DEXPERIENCE";
+                string sharedSubKey = @"Software\Tellenix Systemes\SolidWorks Shared\Servers\3DEXPERIENCE";
          
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(subKey1))
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(applicationSubKey))
                 {
                     key.SetValue("CAS", "");
                 }
 
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(subKey2))
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(sharedSubKey))
                 {
                     key.SetValue("CAS", "");
                 }
@@ -212,8 +212,7 @@ namespace zenteVia
         public static string getPassportLogInURLForOnPremise()
         {
             DevLog.WriteLine("getPassportLogInURLForOnPremise: ");
-            string urlForOnPremise = "";
-            urlForOnPremise = Get3DExpSTRFromRegistry("RegistryURL");
+            string urlForOnPremise = Get3DExpSTRFromRegistry("RegistryURL");
 
             if (!string.IsNullOrEmpty(urlForOnPremise))
             {

@@ -117,7 +117,7 @@ namespace zenteVia
 
         [DllImport("credui")]
         static extern CredUIReturnCodes CredUIPromptForCredentials(
-        ref CREDUI_INFO creditUR,
+        ref CREDUI_INFO credUiInfo,
         string targetName,
         IntPtr reserved1,
         int iError,
@@ -182,17 +182,16 @@ namespace zenteVia
             string username = "";
             string password = "";
             DevLog.WriteLine(" GetProxyUsername",true, 164);
-            string iPassportUrl = passportUrlIn;
 
             // Get the proxy on the request.
-            string proxyURL = GetProxyUrl(iPassportUrl);
+            string proxyURL = GetProxyUrl(passportUrlIn);
 
             DevLog.WriteLine("  proxyURL " + proxyURL, true, 177);
             // If there is a proxy, set its credentials.
             if (proxyURL.Length > 0)
             {
                 DevLog.WriteLine("  InitializeProxyCredential ",true, 180);
-                InitializeProxyCredential(proxyURL, iPassportUrl, out username, out password);
+                InitializeProxyCredential(proxyURL, passportUrlIn, out username, out password);
             }
             DevLog.WriteLine("ret  userName :" + username,true, 184);
             // The password is never logged, only a mask showing whether it is empty.
@@ -209,17 +208,16 @@ namespace zenteVia
             string username = "";
             string password = "";
             DevLog.WriteLine(" GetProxyPassword", true, 192);
-            string iPassportUrl = passportUrlIn;
-            DevLog.WriteLine(" iPassportUrl :" + iPassportUrl, true, 196);
+            DevLog.WriteLine(" iPassportUrl :" + passportUrlIn, true, 196);
             // Get the proxy on the request.
-            string proxyURL = GetProxyUrl(iPassportUrl);
+            string proxyURL = GetProxyUrl(passportUrlIn);
 
             DevLog.WriteLine("  proxyURL " + proxyURL, true, 204);
             // If there is a proxy, set its credentials.
             if (proxyURL.Length > 0)
             {
                 DevLog.WriteLine("  InitializeProxyCredential ", true, 207);
-                InitializeProxyCredential(proxyURL, iPassportUrl, out username,out password);
+                InitializeProxyCredential(proxyURL, passportUrlIn, out username,out password);
             }
 
             DevLog.WriteLine(" proxyUserName :" + username, true, 211);
@@ -344,25 +342,24 @@ namespace zenteVia
                 // The login is put into the path as given, without URL encoding.
                 string urlWebServices = swymURL + "/api/user/getpicture/login/" + onlineLogin + "/format/normal";
                 DevLog.WriteLine("urlWebServices : " + urlWebServices, true,363);
-                string ret = string.Empty;
-                ServerInfo wsi = new ServerInfo();
-                wsi.PassportUrl = PassportUrlIn;
-                wsi.CASCookie = CASCookieIn;
-                wsi.Tenant = tenantIDIn;
+                string contentType;
+                ServerInfo serverInfo = new ServerInfo();
+                serverInfo.PassportUrl = PassportUrlIn;
+                serverInfo.CASCookie = CASCookieIn;
+                serverInfo.Tenant = tenantIDIn;
                 // Cluster and subcluster come from the shared server info, not from the
                 // parameters.
-                wsi.Cluster = LoginUtils.m_DSServerInfo.Cluster; ;
-                wsi.SubCluster = LoginUtils.m_DSServerInfo.SubCluster ;
+                serverInfo.Cluster = LoginUtils.m_DSServerInfo.Cluster;
+                serverInfo.SubCluster = LoginUtils.m_DSServerInfo.SubCluster ;
 
-                wsi.ProxyUserName = ProxyUserNameIn;
-                wsi.ProxyPassword = ProxyPasswordIn;
+                serverInfo.ProxyUserName = ProxyUserNameIn;
+                serverInfo.ProxyPassword = ProxyPasswordIn;
                 // The stream, the decoded image and the bitmap are disposed on the way out.
-                using (Stream myStream = ServerAPI.GetUserPlatFormData(urlWebServices, wsi, out ret))
+                using (Stream myStream = ServerAPI.GetUserPlatFormData(urlWebServices, serverInfo, out contentType))
                 {
-                    System.Drawing.Image imageobj = null;
                     // A null or non-image stream throws here. The exception is caught and the result
                     // is false.
-                    imageobj = System.Drawing.Image.FromStream(myStream);
+                    System.Drawing.Image imageobj = System.Drawing.Image.FromStream(myStream);
                 
                     // The image is copied into a new Bitmap before saving, so the save writes a bitmap
                     // built from the decoded image rather than the image object read from the stream.
@@ -395,15 +392,13 @@ namespace zenteVia
 
             if (string.IsNullOrEmpty(iProxyUrl) == false)
             {
-                IntPtr authInfoPrt;
-                bool bRetTrue = false;
+                IntPtr authInfoPtr;
                 // Reads a GENERIC credential whose target name is exactly the proxy host. When no
                 // entry exists, the call fails and both outputs stay empty.
-                bRetTrue = CredRead(iProxyUrl, CRED_TYPE.GENERIC, 0, out authInfoPrt);
-                if (bRetTrue == true)
+                if (CredRead(iProxyUrl, CRED_TYPE.GENERIC, 0, out authInfoPtr))
                 {
                     CREDENTIAL authInfo = (CREDENTIAL)System.Runtime.InteropServices.Marshal.PtrToStructure(
-                                                                                           authInfoPrt,
+                                                                                           authInfoPtr,
                                                                                            typeof(CREDENTIAL));
                     byte[] passwordBytes = new byte[authInfo.credentialBlobSize];
                     System.Runtime.InteropServices.Marshal.Copy(authInfo.credentialBlob,
@@ -417,10 +412,10 @@ namespace zenteVia
                 }
                 // Runs whether or not CredRead succeeded, so the buffer the credential store
                 // allocated is released with CredFree only when the pointer is non-zero.
-                if (!authInfoPrt.Equals(IntPtr.Zero))
+                if (!authInfoPtr.Equals(IntPtr.Zero))
                 {
-                    CredFree(authInfoPrt);
-                    authInfoPrt = IntPtr.Zero;
+                    CredFree(authInfoPtr);
+                    authInfoPtr = IntPtr.Zero;
                 }
             }
             
@@ -441,7 +436,6 @@ namespace zenteVia
         private static void writeCredToCredManager(string target, string userName, string password)
         {
             CREDENTIAL c = new CREDENTIAL();
-            c = new CREDENTIAL();
             c.targetName = target;
             c.type =  (int)CRED_TYPE.GENERIC;
             c.userName = userName;

@@ -29,7 +29,7 @@ namespace zenteVia
         /// </summary>
         private Int32 m_HubProxyPort = -1;
         bool m_isInit;
-        private bool m_UserAvtarUpdated;
+        private bool m_UserAvatarUpdated;
         List<string> tenantIDsList = new List<string>();
         public Dictionary<string, string> map_TenantID_NAME;
 
@@ -54,7 +54,7 @@ namespace zenteVia
             Cluster = string.Empty;
             SubCluster = string.Empty;
             SwymURL = string.Empty;
-            UserAvtarUpdated = false;
+            UserAvatarUpdated = false;
     }
 
         public String PlatformURL
@@ -184,10 +184,10 @@ namespace zenteVia
             set { m_SwymURL = value; }
         }
 
-        public bool UserAvtarUpdated
+        public bool UserAvatarUpdated
         {
-            get { return m_UserAvtarUpdated; }
-            set { m_UserAvtarUpdated = value; }
+            get { return m_UserAvatarUpdated; }
+            set { m_UserAvatarUpdated = value; }
         }
     }
 }

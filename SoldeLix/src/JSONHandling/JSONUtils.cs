@@ -220,17 +220,17 @@ namespace SoldeLix.JSONHandling
                     Dictionary<string, object> jsonContentDict = jsSerializer.DeserializeObject(responseJSON) as Dictionary<string, object>;
 
                     // find the sharebylink value
-                    object redirectUrl;
+                    object shareByLink;
                     // The flag must arrive as the JSON string "true". A JSON boolean true
                     // deserializes to bool, fails the string cast and yields false.
-                    if (jsonContentDict != null && jsonContentDict.TryGetValue("sharebylink", out redirectUrl))
+                    if (jsonContentDict != null && jsonContentDict.TryGetValue("sharebylink", out shareByLink))
                     {
-                        string urlString = redirectUrl as string;
-                        if (urlString != null)
+                        string shareByLinkString = shareByLink as string;
+                        if (shareByLinkString != null)
                         {
                             // CompareTo is culture-sensitive, but for "true" it still matches only
                             // that exact lowercase text.
-                            return urlString.CompareTo("true") == 0;
+                            return shareByLinkString.CompareTo("true") == 0;
                         }
                     }
                 }

@@ -301,10 +301,10 @@ namespace zenteVia.Lang
                 Type myType = Type.GetType(typeName);
                 if (myType != null)
                 {
-                    PropertyInfo myPropInfo1 = myType.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-                    if (myPropInfo1 != null)
+                    PropertyInfo resourceManagerProperty = myType.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+                    if (resourceManagerProperty != null)
                     {
-                        result = (ResourceManager)myPropInfo1.GetValue(null, null);
+                        result = (ResourceManager)resourceManagerProperty.GetValue(null, null);
                     }
                 }
             }

@@ -60,7 +60,7 @@ namespace zenteVia.UI
         /// <summary>
         /// Returns the static browser from the most recent Load, shared by all instances.
         /// </summary>
-        public static SWCEFComBrowser getCEFBorwser()
+        public static SWCEFComBrowser getCEFBrowser()
         {
             return _cefBrowser;
         }
@@ -136,8 +136,8 @@ namespace zenteVia.UI
                     ds_compassbmp = new Bitmap(Resource1.ds_compass);
                     if (ds_compassbmp != null)
                     {
-                        IntPtr Hicon = ds_compassbmp.GetHicon();
-                        var icon = System.Drawing.Icon.FromHandle(Hicon);
+                        IntPtr hIcon = ds_compassbmp.GetHicon();
+                        var icon = System.Drawing.Icon.FromHandle(hIcon);
                         if (icon != null)
                         {
                             Icon = icon;
@@ -269,10 +269,10 @@ namespace zenteVia.UI
                     string passportURL = passportPageURL;
                     // Cookies are read while closing, before Dispose releases the application
                     // object; once it is released this returns null.
-                    string[] cookies1 = GetSyncCookies(passportURL);
+                    string[] cookies = GetSyncCookies(passportURL);
                     DevLog.WriteLine("passportPageURL  : " + passportPageURL);
 
-                    string loginCookie = GetCASCookie(cookies1, passportURL);
+                    string loginCookie = GetCASCookie(cookies, passportURL);
                     DevLog.WriteLine("loginCookie found : " + !String.IsNullOrEmpty(loginCookie));
                     if (!String.IsNullOrEmpty(loginCookie))
                     {
@@ -298,10 +298,8 @@ namespace zenteVia.UI
             string returnStr = null;
             try
             {
-                dynamic returnObj = null;
-
                 var serializer = new JavaScriptSerializer();
-                returnObj = serializer.DeserializeObject(URLCookieInput);
+                dynamic returnObj = serializer.DeserializeObject(URLCookieInput);
                 if (returnObj != null)
                 {
                     returnStr = returnObj[searchSTR];
@@ -333,10 +331,10 @@ namespace zenteVia.UI
                         // "iam.example" matches but ".iam.example" does not.
                         if (String.Compare(domainName.ToLower(), host, true) == 0)
                         {
-                            string name1 = getValueStr(infoCookie, "name");
+                            string cookieName = getValueStr(infoCookie, "name");
                             // Any name containing CASTGC counts, and when several match, the last
                             // one wins.
-                            if (name1.Contains("CASTGC"))
+                            if (cookieName.Contains("CASTGC"))
                             {
                                 casCookie = getValueStr(infoCookie, "value");
                             }

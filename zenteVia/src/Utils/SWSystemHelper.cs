@@ -7,8 +7,7 @@ namespace zenteVia.Utils
         private static bool inited = false;
         public static string GetEnv(string iEnv)
         {
-            string str = System.Environment.GetEnvironmentVariable(iEnv);
-            return str;
+            return System.Environment.GetEnvironmentVariable(iEnv);
         }
 
         public static string GetTempFolder()
@@ -43,9 +42,7 @@ namespace zenteVia.Utils
 
         public static long GetFileTimeStamp(string nFile)
         {
-            long ret = 0;
-            ret = System.IO.File.GetLastWriteTime(nFile).ToFileTime();
-            return ret;
+            return System.IO.File.GetLastWriteTime(nFile).ToFileTime();
         }
     }
 }

@@ -60,22 +60,22 @@ namespace zenteVia.Utils
         private static void encryptStream(MemoryStream inputXmlStream, Stream outputStream)
         {
             // Create encryptor and decryptor
-            DESCryptoServiceProvider SCSP = new DESCryptoServiceProvider();
+            DESCryptoServiceProvider des = new DESCryptoServiceProvider();
 
             // Assign the key and iv for the cryptography
-            string randomSalt = getSalt();
-            SCSP.Key = Encoding.ASCII.GetBytes(randomSalt);
-            SCSP.IV = Encoding.ASCII.GetBytes(randomSalt);
+            string salt = getSalt();
+            des.Key = Encoding.ASCII.GetBytes(salt);
+            des.IV = Encoding.ASCII.GetBytes(salt);
 
             //Read all the input XML and clear the memory
-            StreamReader inputStreamReader = new StreamReader((Stream)inputXmlStream);
+            StreamReader inputStreamReader = new StreamReader(inputXmlStream);
             string inputXMlStr = inputStreamReader.ReadToEnd();
             inputStreamReader.Close();
             inputXmlStream.Close();
 
             //Encrypted stream
             byte[] bInput = Encoding.UTF8.GetBytes(inputXMlStr);
-            CryptoStream cStreamEncrypted = new CryptoStream(outputStream, SCSP.CreateEncryptor(), CryptoStreamMode.Write);
+            CryptoStream cStreamEncrypted = new CryptoStream(outputStream, des.CreateEncryptor(), CryptoStreamMode.Write);
             cStreamEncrypted.Write(bInput, 0, bInput.Length);
             cStreamEncrypted.Close();
             outputStream.Close();
@@ -126,12 +126,12 @@ namespace zenteVia.Utils
         private static MemoryStream decryptStream(Stream inputStream)
         {
             // Create encryptor and decryptor
-            DESCryptoServiceProvider SCSP = new DESCryptoServiceProvider();
+            DESCryptoServiceProvider des = new DESCryptoServiceProvider();
 
             // Assign the key and iv for the cryptography
-            string randomSalt = getSalt();
-            SCSP.Key = Encoding.ASCII.GetBytes(randomSalt);
-            SCSP.IV = Encoding.ASCII.GetBytes(randomSalt);
+            string salt = getSalt();
+            des.Key = Encoding.ASCII.GetBytes(salt);
+            des.IV = Encoding.ASCII.GetBytes(salt);
 
             //Decrypted stream
             String inputXMlStr = "";
@@ -139,8 +139,8 @@ namespace zenteVia.Utils
             CryptoStream cStreamDecrypted = null;
             try
             {
-                cStreamDecrypted = new CryptoStream(inputStream, SCSP.CreateDecryptor(), CryptoStreamMode.Read);
-                outputStreamReader = new StreamReader((Stream)cStreamDecrypted);
+                cStreamDecrypted = new CryptoStream(inputStream, des.CreateDecryptor(), CryptoStreamMode.Read);
+                outputStreamReader = new StreamReader(cStreamDecrypted);
                 inputXMlStr = outputStreamReader.ReadToEnd();
             }
             catch (CryptographicException)
