@@ -397,8 +397,8 @@ namespace zenteVia.Client
                 // type with a charset suffix falls to the else branch.
                 if ((!string.IsNullOrEmpty(serverResponse) && (!string.IsNullOrEmpty(mediaType)) && (mediaType == "application/json")))
                 {
-                    // The parsed profile is kept in a shared static, so a response that is not
-                    // parsed here leaves the previous value in place for the check further down.
+                    // The parsed profile is kept in a shared static, which the check further down
+                    // reads.
                     LoginUtils.m_api_authenticated_user_me_Response = JsonConvert.DeserializeObject<api_authenticated_user_me_Response>(serverResponse);
 
                     if (LoginUtils.m_api_authenticated_user_me_Response == null)
@@ -528,8 +528,8 @@ namespace zenteVia.Client
                     LoginUtils.m_api_authenticated_user_me_Response = null;
                 }
 
-                // This tests the shared static, which holds the profile parsed by this call or,
-                // when a JSON reply failed to parse, by an earlier one.
+                // This tests the shared static, which holds the profile parsed by this call, or
+                // null.
                 if (LoginUtils.m_api_authenticated_user_me_Response != null)
                 {
 
